@@ -12,6 +12,7 @@ namespace ZalvoBex
         public string Path { get; set; }
         public string ExtensionUrl { get; set; }
         public bool Installed { get; set; }
+        public string UserDataDir { get; set; }
         /// <summary>
         /// A Windows Forms panel; this class never creates or updates it.
         /// </summary>

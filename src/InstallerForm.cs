@@ -14,7 +14,7 @@ namespace ZalvoBex
     {
         private string extensionDir;
         private string desktopFolder;
-        private BrowserInfo selectedBrowser;
+        private BrowserOption selectedBrowser;
         private System.Windows.Forms.Timer monitorTimer;
 
         /// <summary>
@@ -113,20 +113,20 @@ namespace ZalvoBex
             string chromeUserDataDir = Path.Combine(localAppData, "Google", "Chrome", "User Data");
             
             string chromeExe = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Google", "Chrome", "Application", "chrome.exe");
-            // Falls back to the 32-bit Program Files folder. If neither path exists, ExePath keeps
-            // the x86 path and IsInstalled is false.
+            // Falls back to the 32-bit Program Files folder. If neither path exists, Path keeps
+            // the x86 path and Installed is false.
             if (!File.Exists(chromeExe))
             {
                 chromeExe = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "Google", "Chrome", "Application", "chrome.exe");
             }
 
-            this.selectedBrowser = new BrowserInfo
+            this.selectedBrowser = new BrowserOption
             {
                 Name = "Google Chrome",
-                ExePath = chromeExe,
+                Path = chromeExe,
                 ExtensionUrl = "chrome://extensions",
                 UserDataDir = chromeUserDataDir,
-                IsInstalled = File.Exists(chromeExe)
+                Installed = File.Exists(chromeExe)
             };
         }
 
