@@ -767,9 +767,9 @@ namespace ZalvoBex
                     // image.
                     Bitmap bmp = new Bitmap(form.Width, form.Height);
                     form.DrawToBitmap(bmp, new Rectangle(0, 0, form.Width, form.Height));
-                    string outPath = @"C:\Users\devuser\.gemini\antigravity\brain\c3f813b8-3c1b-4b5b-a427-6d41cab9fd9f\v1.3.2_installer_step" + step + ".png";
+                    string outPath = "v1.3.2_installer_step" + step + ".png";
                     bmp.Save(outPath, System.Drawing.Imaging.ImageFormat.Png);
-                    File.WriteAllText(@"C:\Users\devuser\.gemini\antigravity\brain\c3f813b8-3c1b-4b5b-a427-6d41cab9fd9f\scratch\debug.txt", "Saved screenshot " + step + " to " + outPath);
+                    File.WriteAllText("debug.txt", "Saved screenshot " + step + " to " + outPath);
                     Environment.Exit(0);
                 }
                 else
@@ -779,9 +779,9 @@ namespace ZalvoBex
             }
             catch (Exception ex)
             {
-                // Any startup exception is written to a fixed file path rather than shown to the
-                // user.
-                File.WriteAllText(@"C:\Users\devuser\.gemini\antigravity\brain\c3f813b8-3c1b-4b5b-a427-6d41cab9fd9f\scratch\error.txt", ex.ToString());
+                // Any startup exception is written to error.txt in the working directory rather than
+                // shown to the user.
+                File.WriteAllText("error.txt", ex.ToString());
             }
         }
     }
