@@ -14,7 +14,7 @@ namespace ZalvoBex
         public string BrowserName { get; set; }
 
         private static readonly Color Dark = Color.FromArgb(15, 23, 42);
-        private static readonly Color Grey = Color.FromArgb(100, 116, 139);
+        private static readonly Color Slate = Color.FromArgb(71, 85, 105);
         private static readonly Color Line = Color.FromArgb(203, 213, 225);
         private static readonly Color Pale = Color.FromArgb(241, 245, 249);
         private static readonly Color Blue = Color.FromArgb(37, 99, 235);
@@ -38,10 +38,10 @@ namespace ZalvoBex
                 if (StepIndex == 1)
                 {
                     // A Desktop with the unpacked extension folder on it.
-                    Box(Color.FromArgb(71, 85, 105), Color.Empty, 0, 0, Width, Height - 24);
+                    Box(Slate, Color.Empty, 0, 0, Width, Height - 24);
                     Box(Dark, Color.Empty, 0, Height - 24, Width, 24);
                     Caption("Desktop", bold, Color.White, 10, 8);
-                    Box(Color.FromArgb(71, 85, 105), PaleBlue, Width / 2 - 95, 44, 190, 110);
+                    Box(Slate, PaleBlue, Width / 2 - 95, 44, 190, 110);
                     Folder(Width / 2 - 28, 58, 56);
                     Caption("AlriDor Connect Extension", bold, Color.White, Width / 2 - 84, 124);
                     return;
@@ -51,9 +51,8 @@ namespace ZalvoBex
                 Box(Color.White, Line, 8, 6, Width - 16, Height - 12);
                 Box(Pale, Line, 8, 6, Width - 16, 24);
                 Caption(BrowserName, bold, Dark, 16, 10);
-                bool onWhatsApp = StepIndex == 5;
                 Box(Color.White, StepIndex == 2 ? Blue : Line, 16, 36, 360, 20);
-                Caption(onWhatsApp ? "web.whatsapp.com" : "chrome://extensions", StepIndex == 2 ? bold : font, Dark, 22, 39);
+                Caption(StepIndex == 5 ? "web.whatsapp.com" : "chrome://extensions", StepIndex == 2 ? bold : font, Dark, 22, 39);
 
                 if (StepIndex == 2)
                 {
