@@ -39,18 +39,8 @@ namespace ZalvoBex.Tests
 
         private static void Click(Control parent, string text)
         {
-            Button button = All(parent).OfType<Button>().First(b => b.Text == text);
-            button.PerformClick();
+            parent.Controls.OfType<Button>().First(b => b.Text == text).PerformClick();
             Application.DoEvents();
-        }
-
-        private static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control c in parent.Controls)
-            {
-                yield return c;
-                foreach (Control child in All(c)) yield return child;
-            }
         }
 
         private static bool PumpUntil(Func<bool> done, int seconds)
