@@ -779,9 +779,10 @@ namespace ZalvoBex
             }
             catch (Exception ex)
             {
-                // Any startup exception is written to error.txt in the working directory rather than
-                // shown to the user.
-                File.WriteAllText("error.txt", ex.ToString());
+                // Any startup exception is written to error.txt in the working directory, and is
+                // shown to the user only when that file cannot be written.
+                try { File.WriteAllText("error.txt", ex.ToString()); }
+                catch { MessageBox.Show(ex.ToString(), "AlriDor Connect Setup"); }
             }
         }
     }
