@@ -711,7 +711,7 @@ namespace ZalvoBex
                             // so they can be found anywhere in the file. The token must appear
                             // exactly as written, with no space after the colon, and the name
                             // match is case-sensitive.
-                            if (content.Contains("\"location\":5") && content.Contains("AlriDor"))
+                            if (content.Contains("\"location\":4") && content.Contains("AlriDor"))
                             {
                                 return true;
                             }
@@ -720,7 +720,7 @@ namespace ZalvoBex
                         if (File.Exists(normalPrefsFile))
                         {
                             string content = File.ReadAllText(normalPrefsFile);
-                            if (content.Contains("\"location\":5") && content.Contains("AlriDor"))
+                            if (content.Contains("\"location\":4") && content.Contains("AlriDor"))
                             {
                                 return true; // Indicate unpacked state
                             }

@@ -115,12 +115,12 @@ namespace ZalvoBex.Tests
                 Directory.CreateDirectory(Path.Combine(userData, "Default"));
                 Directory.CreateDirectory(Path.Combine(userData, "Profile 1"));
                 Directory.CreateDirectory(Path.Combine(userData, "System Profile"));
-                File.WriteAllText(Path.Combine(userData, "Default", "Preferences"), "{\"location\":5}");
+                File.WriteAllText(Path.Combine(userData, "Default", "Preferences"), "{\"location\":4}");
                 File.WriteAllText(Path.Combine(userData, "Profile 1", "Secure Preferences"), "{\"name\":\"AlriDor Connect\"}");
-                File.WriteAllText(Path.Combine(userData, "System Profile", "Preferences"), "{\"location\":5,\"name\":\"AlriDor Connect\"}");
+                File.WriteAllText(Path.Combine(userData, "System Profile", "Preferences"), "{\"location\":4,\"name\":\"AlriDor Connect\"}");
                 Assert.False(PumpUntil(() => form.LblStatusPill.Text != before, 5));
 
-                File.WriteAllText(Path.Combine(userData, "Default", "Preferences"), "{\"location\":5,\"name\":\"AlriDor Connect\"}");
+                File.WriteAllText(Path.Combine(userData, "Default", "Preferences"), "{\"location\":4,\"name\":\"AlriDor Connect\"}");
                 Assert.True(PumpUntil(() => form.LblStatusPill.Text != before, 7));
                 Assert.Equal("OK - AlriDor extension detected in Chrome!", form.LblStatusPill.Text);
             }
