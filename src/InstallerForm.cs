@@ -15,6 +15,8 @@ namespace ZalvoBex
         private string extensionDir;
         private string desktopFolder;
         private BrowserOption selectedBrowser;
+        // Null when the extension was unpacked; otherwise why it was not, shown on step 1.
+        private string extractError;
         private System.Windows.Forms.Timer monitorTimer;
 
         /// <summary>
@@ -133,7 +135,7 @@ namespace ZalvoBex
         /// <summary>
         /// Copies every bundled entry twice, into extensionDir and into desktopFolder, overwriting
         /// existing files. Any exception stops the remaining entries, can leave a partial copy, and
-        /// is swallowed without telling the user.
+        /// is kept in extractError for step 1 to tell the user.
         /// </summary>
         private void ExtractExtension()
         {
@@ -146,8 +148,8 @@ namespace ZalvoBex
                 using (Stream zipStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("extension_zip"))
                 {
                     // If the resource is absent, both folders have already been created but stay
-                    // empty.
-                    if (zipStream == null) return;
+                    // empty, and step 1 says so.
+                    if (zipStream == null) throw new FileNotFoundException("The bundled extension is missing.");
                     using (ZipArchive archive = new ZipArchive(zipStream, ZipArchiveMode.Read))
                     {
                         foreach (ZipArchiveEntry entry in archive.Entries)
@@ -179,7 +181,7 @@ namespace ZalvoBex
                     }
                 }
             }
-            catch { }
+            catch (Exception ex) { extractError = ex.Message; }
         }
 
         private void BuildUI()
@@ -456,7 +458,7 @@ namespace ZalvoBex
             {
                 case 1:
                     LblStepTitle.Text = "Step 1: Extension Files Unpacked";
-                    LblStepDesc.Text = "Your AlriDor extension files are unpacked to your Desktop. No auto-setup is run.";
+                    LblStepDesc.Text = extractError == null ? "Your AlriDor extension files are unpacked to your Desktop. No auto-setup is run." : "The extension files could not be unpacked: " + extractError;
 
                     TextBox txtFenced = new TextBox
                     {
