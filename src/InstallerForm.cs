@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -406,6 +407,13 @@ namespace ZalvoBex
 
         private void BuildStepPills()
         {
+            // The old pills and their fonts are released before the new ones are built.
+            foreach (Control oldPill in PnlStepPills.Controls.Cast<Control>().ToArray())
+            {
+                Font oldFont = oldPill.Font;
+                oldPill.Dispose();
+                oldFont.Dispose();
+            }
             PnlStepPills.Controls.Clear();
             string[] headers = { "1. Extract", "2. Extensions", "3. Dev Mode", "4. Load Folder", "5. Ready" };
             int pillWidth = 110;
@@ -451,7 +459,14 @@ namespace ZalvoBex
             BtnBack.Enabled = (CurrentStep > 1);
             BtnNext.Text = (CurrentStep == 5) ? "Launch WhatsApp ✔" : "Next Step  →";
 
-            // Clearing first ensures only the current step's action controls are shown.
+            // Clearing first ensures only the current step's action controls are shown. The old
+            // controls and their fonts are released.
+            foreach (Control oldAction in PnlStepActions.Controls.Cast<Control>().ToArray())
+            {
+                Font oldFont = oldAction.Font;
+                oldAction.Dispose();
+                oldFont.Dispose();
+            }
             PnlStepActions.Controls.Clear();
 
             switch (CurrentStep)
