@@ -408,12 +408,7 @@ namespace ZalvoBex
         private void BuildStepPills()
         {
             // The old pills and their fonts are released before the new ones are built.
-            foreach (Control oldPill in PnlStepPills.Controls.Cast<Control>().ToArray())
-            {
-                Font oldFont = oldPill.Font;
-                oldPill.Dispose();
-                oldFont.Dispose();
-            }
+            DisposeControls(PnlStepPills);
             PnlStepPills.Controls.Clear();
             string[] headers = { "1. Extract", "2. Extensions", "3. Dev Mode", "4. Load Folder", "5. Ready" };
             int pillWidth = 110;
@@ -445,6 +440,19 @@ namespace ZalvoBex
             }
         }
 
+        /// <summary>
+        /// Disposes every control in the panel and the font each one was given.
+        /// </summary>
+        private static void DisposeControls(Panel panel)
+        {
+            foreach (Control old in panel.Controls.Cast<Control>().ToArray())
+            {
+                Font oldFont = old.Font;
+                old.Dispose();
+                oldFont.Dispose();
+            }
+        }
+
         public void UpdateStepUI()
         {
             // Pills are rebuilt on every change, so their bold, blue and green states always
@@ -461,12 +469,7 @@ namespace ZalvoBex
 
             // Clearing first ensures only the current step's action controls are shown. The old
             // controls and their fonts are released.
-            foreach (Control oldAction in PnlStepActions.Controls.Cast<Control>().ToArray())
-            {
-                Font oldFont = oldAction.Font;
-                oldAction.Dispose();
-                oldFont.Dispose();
-            }
+            DisposeControls(PnlStepActions);
             PnlStepActions.Controls.Clear();
 
             switch (CurrentStep)
