@@ -476,7 +476,7 @@ namespace ZalvoBex
                     LblStepTitle.Text = "Step 1: Extension Files Unpacked";
                     LblStepDesc.Text = extractError == null ? "Your AlriDor extension files are unpacked to your Desktop. No auto-setup is run." : "The extension files could not be unpacked: " + extractError;
 
-                    TextBox txtFenced = new TextBox
+                    TextBox txtFolderPath = new TextBox
                     {
                         Text = desktopFolder,
                         ReadOnly = true,
@@ -484,7 +484,7 @@ namespace ZalvoBex
                         Location = new Point(0, 10),
                         Size = new Size(360, 26)
                     };
-                    PnlStepActions.Controls.Add(txtFenced);
+                    PnlStepActions.Controls.Add(txtFolderPath);
 
                     Button btnCopy = new Button
                     {
