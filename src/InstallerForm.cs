@@ -412,7 +412,7 @@ namespace ZalvoBex
             int pillWidth = 110;
             int startX = 20;
 
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < headers.Length; i++)
             {
                 int stepNum = i + 1;
                 Button btnPill = new Button
