@@ -753,7 +753,7 @@ namespace ZalvoBex
         /// <summary>
         /// WinForms and Clipboard calls require a single-threaded apartment.
         /// </summary>
-        [System.STAThread]
+        [STAThread]
         public static void Main(string[] args)
         {
             try
